@@ -1,0 +1,7 @@
+namespace Shared
+{
+    /// <summary>
+    /// A parameterless action handed to a Dispatcher.
+    /// </summary>
+    public delegate void DispatcherDelegate();
+}
