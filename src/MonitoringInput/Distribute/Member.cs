@@ -17,8 +17,6 @@ using MonitoringInput.Dictionary;
 using MonitoringInput.ExternalData;
 using System.Windows.Threading;
 using MonitoringInput.Exceptions;
-using MonitoringInput.ViewModel;
-using MonitoringInput.ProviderXml;
 
 /// <summary>
 /// Node of the organization tree. The static members load, save, compare, merge and change whole
@@ -1242,7 +1240,7 @@ public class Member : BasePropertyChanged, IDisposable
 
             // новый элемент - это такой, который нужно добавить,
             // поэтому выполняем клонирование с childrens
-            var lstAddMembers = newItem.Children.Where(a => !a.IsRemoved).Except(res.Children.Where(a => !a.IsRemoved), new MemberComparer()).ToList();
+            var lstAddMembers = newItem.Children.Where(a => !a.IsRemoved).Except(res.Children.Where(a => !a.IsRemoved), new MemberKeyComparer()).ToList();
             // совпадающие элементы - для них функция вызывается рекурсивно
             var lstMergeMembers = (from s in res.Children
                                    join n in newItem.Children
@@ -1255,9 +1253,9 @@ public class Member : BasePropertyChanged, IDisposable
                                    where !res.IsRemoved && n.IsRemoved
                                    select new { s, n }).ToList();
 
-            // Active children of newItem for which no active child of res is equal under
-            // MemberComparer are added as deep clones with Status New. MemberComparer also
-            // compares RetroDate and child counts.
+            // Active children of newItem with no active child of res of the same Key are added as
+            // deep clones with Status New. The others are merged below, so a child whose fields
+            // changed is not added a second time.
             foreach (var item in lstAddMembers)
             {
                 var o = item.Clone(true);

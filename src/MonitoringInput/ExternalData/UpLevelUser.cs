@@ -53,12 +53,12 @@ namespace MonitoringInput.ExternalData
     }
 
     /// <summary>
-    /// At level Mo the parent code is reported as "", whatever is stored. This reads
+    /// At level Top the parent code is reported as "", whatever is stored. This reads
     /// CurrentUser.Instance, which loads that profile on first use.
     /// </summary>
     public string GetCode()
     {
-      return CurrentUser.Instance.AppLevel == AppLevelEnum.Mo ? "" : Code;
+      return CurrentUser.Instance.AppLevel == AppLevelEnum.Top ? "" : Code;
     }
 
     private UpLevelUser()

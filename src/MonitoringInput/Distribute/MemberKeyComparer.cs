@@ -5,7 +5,7 @@ namespace MonitoringInput.Distribute
     /// <summary>
     /// Two members match when their Key values are equal. Nothing else is compared.
     /// </summary>
-    public class MemberComparer : IEqualityComparer<Member>
+    public class MemberKeyComparer : IEqualityComparer<Member>
     {
         public bool Equals(Member x, Member y)
         {
