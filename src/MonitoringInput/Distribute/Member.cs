@@ -1605,9 +1605,9 @@ public class Member : BasePropertyChanged, IDisposable
     {
         lock (__locker)
         {
-            // Only top-level members with more than one child are expanded.
+            // Every top-level member with children is expanded, down to its last level.
             foreach (var item in items)
-                if (item.Children.Count > 1) item.ExpandAll();
+                if (item.Children.Count > 0) item.ExpandAll();
         }
     }
 
@@ -1779,6 +1779,8 @@ public class Member : BasePropertyChanged, IDisposable
         lock (__locker)
         {
         var add = e as OrganizationAdd;
+        foreach (var org in add.OrganizationList)
+            orgAdd(org, members);
         }
     }
 
@@ -1933,10 +1935,10 @@ public class Member : BasePropertyChanged, IDisposable
                 }
                 SaveTreeItemsToFile(treeItems);
 
-                // Removed members count here as well, so a retired copy with the current code
-                // raises MembersTreeException and the backup is restored. When the current unit is
+                // Removed members are skipped, as in every other lookup of the current unit, so a
+                // retired copy with the current code does not count. When the current unit is
                 // absent, no distribution file is built.
-                var currItems = Find(treeItems, a => a.Code == CurrentUser.Instance.Code).ToList();
+                var currItems = Find(treeItems, a => a.Code == CurrentUser.Instance.Code && !a.IsRemoved).ToList();
                 if (currItems.Count > 1) throw new MembersTreeException(String.Format("В структуре дерева организаций найдено организаций:{0} с шифром \"{1}\"", currItems.Count, CurrentUser.Instance.Code));
                 if (currItems.Count == 1)
                 {
@@ -2055,7 +2057,7 @@ public class Member : BasePropertyChanged, IDisposable
 
     /// <summary>
     /// Функция добавления организации в дерево организаций
-    /// выполняется из функции MemberOrgAdd
+    /// выполняется из функций MemberOrgAdd и execOrgAdd
     /// </summary>
     private static void orgAdd(Organization org, ObservableCollection<Member> orgTreeItems)
     {
