@@ -248,9 +248,10 @@ namespace MonitoringInput
         foreach (var sourceFileName in sourceFileNames)
         {
           // This is the path relative to the section root, used to rebuild the same subfolder
-          // layout under the target. The target subfolders are not created here.
+          // layout under the target, where a missing subfolder is created.
           String subFolder = Path.GetDirectoryName(sourceFileName).Substring(sourceFolderName.Length).Trim(new Char[] { '\\' });
           String targetFolderFullNmae = Path.Combine(targetFolder, subFolder);
+          Directory.CreateDirectory(targetFolderFullNmae);
 
           String tgtFileName = Path.Combine(targetFolderFullNmae, Path.GetFileName(sourceFileName));
           if (File.Exists(tgtFileName))
@@ -296,11 +297,8 @@ namespace MonitoringInput
             return true;
           if (Schedule.ScheduleItem.RunAt == ScheduleEnum.EveryDay)
           {
-            // Both times are cut to whole seconds before comparing. EveryDay is therefore true
-            // whenever the seconds differ, not once per calendar day.
-            DateTime lbe = new DateTime(LastBackupExecuted.Value.Year, LastBackupExecuted.Value.Month, LastBackupExecuted.Value.Day, LastBackupExecuted.Value.Hour, LastBackupExecuted.Value.Minute, LastBackupExecuted.Value.Second);
-            DateTime dn = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
-            return lbe != dn;
+            // Once a calendar day: due when the last backup was not made today.
+            return LastBackupExecuted.Value.Date != DateTime.Now.Date;
           }
           if (Schedule.ScheduleItem.RunAt == ScheduleEnum.Interval)
           {
