@@ -559,7 +559,7 @@ namespace MonitoringInput
                     }
                 }
  
-                return true;
+                return result;
             }
         }
         private static List<Member> _members;

@@ -93,13 +93,14 @@ namespace MonitoringInput
         private XElement createXElement(LogNodeTypeEnum nodeType)
         {
             XElement xnLog = new XElement(nodeType.ToString());
-            // Local time as "yyyy-MM-dd HH:mm:ss", e.g. "2024-03-05 09:07:02". Each part reads
-            // DateTime.Now again, so a second rollover between reads can mix values.
+            // Local time as "yyyy-MM-dd HH:mm:ss", e.g. "2024-03-05 09:07:02". The time is read
+            // once, so every part of the stamp comes from the same moment.
+            DateTime now = DateTime.Now;
             xnLog.Add(
                 new XAttribute("CreatedAt",
-                               string.Format("{0:D4}-{1:D2}-{2:D2} {3:D2}:{4:D2}:{5:D2}", DateTime.Now.Year,
-                                             DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute,
-                                             DateTime.Now.Second)));
+                               string.Format("{0:D4}-{1:D2}-{2:D2} {3:D2}:{4:D2}:{5:D2}", now.Year,
+                                             now.Month, now.Day, now.Hour, now.Minute,
+                                             now.Second)));
             return xnLog;
         }
 

@@ -227,7 +227,7 @@ namespace MonitoringInput.Dialogs
                     btn = this.createButton("Да", MessageBoxResult.Yes, true, false);
                     if (_defaultResult.HasValue && _defaultResult.Value == MessageBoxResult.Yes) 
                         _owner.Dispatcher.Invoke((DispatcherDelegate)(() => { btn.Focus(); Keyboard.Focus(btn); isFocused = true; }));
-                    btn = this.createButton("Нет", MessageBoxResult.No, false, true);
+                    btn = this.createButton("Нет", MessageBoxResult.No, false, false);
                     if (_defaultResult.HasValue && _defaultResult.Value == MessageBoxResult.No) 
                         _owner.Dispatcher.Invoke((DispatcherDelegate)(() => { btn.Focus(); Keyboard.Focus(btn); isFocused = true; }));
                     btn = this.createButton("Отмена", MessageBoxResult.Cancel, false, true);

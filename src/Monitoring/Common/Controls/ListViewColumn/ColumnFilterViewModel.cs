@@ -360,9 +360,9 @@ namespace Monitoring.Common.Controls.ListViewColumn
 				SearchResultCollection = new ObservableCollection<FilterColItem>();
 			else
 				SearchResultCollection.Clear();
-			// Case-insensitive substring match. Data must be a string here, since the cast throws
-			// for other types.
-			var res = SortColItemCollection.Where(a=>((string)a.Data).ToLower().Contains(SearchValue.ToLower()));
+			// Case-insensitive substring match on the text of each value, so numbers and dates are
+			// searched as they are shown.
+			var res = SortColItemCollection.Where(a=>a.Data.ToString().ToLower().Contains(SearchValue.ToLower()));
 			foreach (var item in res)
 				SearchResultCollection.Add(item);
 			foreach (var item in SearchResultCollection)
