@@ -7,9 +7,10 @@ namespace MonitoringInput
 {
     /// <summary>
     /// The start: holds the named mutex ConfigHelper.MonitoringInputApp for the whole run (the
-    /// restore module waits on it, and a second instance ends at once), prepares the folders and
-    /// the local storage, reports missing files and makes the scheduled data backup. There is no
-    /// main window, so the program ends when that work is done.
+    /// restore module waits on it, and a second instance ends at once), prepares the folders,
+    /// hands the levels of CanSelectLevels to the tree, prepares the local storage, reports
+    /// missing files and makes the scheduled data backup. There is no main window, so the
+    /// program ends when that work is done.
     /// </summary>
     public partial class App : Application
     {
@@ -28,6 +29,7 @@ namespace MonitoringInput
             }
 
             ConfigHelper.InitFolders();
+            Distribute.Member.AvailableAppLevels = ConfigHelper.CanSelectAppLevels;
             EntryPointHelper.InitLocalStorage();
 
             string problems = ConfigHelper.CheckExistsFiles();
