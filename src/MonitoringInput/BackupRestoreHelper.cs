@@ -138,6 +138,9 @@ namespace MonitoringInput
         Zip.Zip.ZipFiles(ConfigHelper.TemplateFolder, backupFileName, TEMPLATE);
         Zip.Zip.ZipFiles(ConfigHelper.ReportFolder, backupFileName, REPORT);
         Zip.Zip.ZipFiles(ConfigHelper.SystemFolder, backupFileName, SYSTEM);
+        // InitTree lives outside SystemFolder; it goes into the System section, from which
+        // MakeRestore moves it back to ConfigHelper.InitTree.
+        Zip.Zip.ZipFile(ConfigHelper.InitTree, backupFileName, SYSTEM);
         Zip.Zip.ZipFiles(ConfigHelper.ArcFolderRoot, backupFileName, ARC);
         Zip.Zip.ZipFiles(ConfigHelper.IncomingRootFolder, backupFileName, INCOMING);
         Zip.Zip.ZipFiles(ConfigHelper.OutgoingRootFolder, backupFileName, OUTGOING);
