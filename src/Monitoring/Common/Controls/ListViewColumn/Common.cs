@@ -79,8 +79,9 @@ namespace Monitoring.Common.Controls.ListViewColumn
     private void onShowFilterPanelCommand(Object data)
     {
       IEnumerable<FilterColItem> sortColItems = null;
-      // The first open builds items from the current values in the view; later opens reuse the
-      // stored copies so earlier check marks come back.
+      // The first open builds items from the current values in the view; later opens hand the
+      // window copies of the stored items, so earlier check marks come back and a Cancel leaves
+      // the stored list as it was.
       if (!_checkedList.Any())
       {
         // Если список отобранных фильтров пуст, то берем из таблицы уникальные значения, создаем список FilterColItem и отображаем их в окне фильтров
@@ -88,7 +89,7 @@ namespace Monitoring.Common.Controls.ListViewColumn
       }
       else
       {
-        sortColItems = _checkedList;
+        sortColItems = _checkedList.Select(item => item.Clone()).ToList();
       }
       ColumnFilterWindow window = new ColumnFilterWindow();
       // The owner is found on Loaded; if the dialog opens before that, or no Window is found up
