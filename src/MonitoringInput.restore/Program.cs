@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -10,12 +11,13 @@ namespace MonitoringInput.Restore
     /// The restore module MonitoringInput.restore.exe. ModulesBackupRestoreHelper.RestoreVersion
     /// copies it beside the restore.xml it writes, starts it and ends the program. The module
     /// waits until no process holds the mutex MutexName, copies every file of SourceFileFolder,
-    /// subfolders included, over DestinationFileFolder, and starts StartupObject from there. It is
-    /// copied alone, so it uses the framework only.
+    /// subfolders included, over DestinationFileFolder once each can be replaced, and starts
+    /// StartupObject from there. It is copied alone, so it uses the framework only.
     /// </summary>
     public static class Program
     {
         public const string RESTORE_XML = "restore.xml";
+        private static readonly TimeSpan REPLACE_TIMEOUT = TimeSpan.FromMinutes(1);
 
         public static void Main()
         {
@@ -58,13 +60,35 @@ namespace MonitoringInput.Restore
         /// </summary>
         private static void copyFiles(string source, string destination)
         {
+            Stopwatch waited = Stopwatch.StartNew();
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {
                 string target = Path.Combine(destination, file.Substring(source.Length).TrimStart('\\', '/'));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
-                if (File.Exists(target))
-                    File.SetAttributes(target, FileAttributes.Normal);
-                File.Copy(file, target, true);
+                replaceFile(file, target, waited);
+            }
+        }
+
+        /// <summary>
+        /// The program frees the mutex while its process is still ending, and its files cannot be
+        /// replaced until it has ended: the copy is tried again every half second, and after about
+        /// a minute in all the failure is thrown.
+        /// </summary>
+        private static void replaceFile(string file, string target, Stopwatch waited)
+        {
+            while (true)
+            {
+                try
+                {
+                    if (File.Exists(target))
+                        File.SetAttributes(target, FileAttributes.Normal);
+                    File.Copy(file, target, true);
+                    return;
+                }
+                catch (IOException) when (waited.Elapsed < REPLACE_TIMEOUT)
+                {
+                    Thread.Sleep(500);
+                }
             }
         }
     }
