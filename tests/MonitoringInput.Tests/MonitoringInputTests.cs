@@ -59,6 +59,17 @@ namespace MonitoringInput.Tests
         }
 
         [Fact]
+        public void StorageItemSavedWithoutMembersLoadsBackAsTheStorageDoes()
+        {
+            // OrgMembersStorage loads each parsed item through Clone.
+            var saved = new OrgMembersStorageItem(Guid.NewGuid(), "C1", null).ToXElement();
+            var loaded = OrgMembersStorageItem.Parse(XElement.Parse(saved.ToString())).Clone();
+
+            loaded.Merge(new[] { new OrgMember { Id = Guid.NewGuid() } });
+            Assert.Single(loaded.OrgMembers);
+        }
+
+        [Fact]
         public void SubtreeEditorCodeJoinsPrefixAndCode()
         {
             Assert.Equal("A;7", MemberHelper.GetSubtreeEditorCode("A", "7"));

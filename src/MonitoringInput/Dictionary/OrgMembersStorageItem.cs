@@ -57,7 +57,7 @@ namespace MonitoringInput.Dictionary
             this.Code = code;
 
             // A null collection leaves OrgMembers null. ToXElement then writes no OrgMembers
-            // element, and Clone and Merge would throw on it.
+            // element, and Merge would throw on it; a Clone of it has an empty collection.
             if (orgMember != null)
             {
                 this.OrgMembers = new ObservableCollection<OrgMember>();
@@ -100,7 +100,7 @@ namespace MonitoringInput.Dictionary
         public OrgMembersStorageItem Clone()
         {
             // Deep copy: each member is cloned, so editing the clone never touches this item.
-            // OrgMembers must be non-null here.
+            // An item without members (null OrgMembers) gives a clone with an empty collection.
             var item = new OrgMembersStorageItem
                            {
                                Code = Code,
@@ -108,8 +108,9 @@ namespace MonitoringInput.Dictionary
                                OrgMembers = new ObservableCollection<OrgMember>()
                            };
 
-            foreach (var orgMember in this.OrgMembers)
-                item.OrgMembers.Add(orgMember.Clone());
+            if (this.OrgMembers != null)
+                foreach (var orgMember in this.OrgMembers)
+                    item.OrgMembers.Add(orgMember.Clone());
 
             return item;
         }
