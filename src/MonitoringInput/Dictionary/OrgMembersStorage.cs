@@ -86,25 +86,29 @@ namespace MonitoringInput.Dictionary
         /// <param name="orgMembers">Қоллекция OrgMembers</param>
         public void Merge(Guid id, string code, IEnumerable<OrgMember> orgMembers)
         {
-            // Lookup falls back from an exact Id and Code match, to Id alone, then to Code alone.
-            // An item found by only one key keeps its old value for the other key.
-            var elm = OrgMembersStorageItemList.FirstOrDefault(a => a.Id == id && a.Code == code);
-
-            if (elm == null)
-                elm = OrgMembersStorageItemList.FirstOrDefault(a => a.Id == id);
-            if (elm == null)
-                elm = OrgMembersStorageItemList.FirstOrDefault(a => a.Code == code);
-
-            if (elm == null)
+            // Taken under the lock of Save, so a save never enumerates the list while it changes.
+            lock (__locker)
             {
-                // With no match, a new item is built from the given members, and StartedAt is not
-                // stamped on this path.
-                elm = new OrgMembersStorageItem(id, code, orgMembers);
-                OrgMembersStorageItemList.Add(elm);
-            }
-            else
-            {
-                elm.Merge(orgMembers);
+                // Lookup falls back from an exact Id and Code match, to Id alone, then to Code alone.
+                // An item found by only one key keeps its old value for the other key.
+                var elm = OrgMembersStorageItemList.FirstOrDefault(a => a.Id == id && a.Code == code);
+
+                if (elm == null)
+                    elm = OrgMembersStorageItemList.FirstOrDefault(a => a.Id == id);
+                if (elm == null)
+                    elm = OrgMembersStorageItemList.FirstOrDefault(a => a.Code == code);
+
+                if (elm == null)
+                {
+                    // With no match, a new item is built from the given members, and StartedAt is not
+                    // stamped on this path.
+                    elm = new OrgMembersStorageItem(id, code, orgMembers);
+                    OrgMembersStorageItemList.Add(elm);
+                }
+                else
+                {
+                    elm.Merge(orgMembers);
+                }
             }
         }
         #endregion
@@ -115,7 +119,7 @@ namespace MonitoringInput.Dictionary
         /// </summary>
         public void Save()
         {
-            // Merge does not take this lock, so only Save is serialized by it.
+            // Merge takes the same lock, so the list does not change while it is written.
             lock (__locker)
             {
                 var fileName = ConfigHelper.OrgMembersStorageFileName;
