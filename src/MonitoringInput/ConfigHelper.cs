@@ -513,11 +513,9 @@ namespace MonitoringInput
                     }
                     else
                     {
-                        FileInfo sInfo = new FileInfo(sourceFileName);
-                        FileInfo dInfo = new FileInfo(destFileName);
-                        // Unlike CopySourceTemplates, this check uses creation time, so its answer
-                        // can differ from what copying would do.
-                        if (sInfo.CreationTime > dInfo.CreationTime)
+                        // As in CopySourceTemplates, a template counts as new when its checksum
+                        // differs from the installed copy's, so the answer matches what copying does.
+                        if (MTemplate.GetChecksum(sourceFileName) != MTemplate.GetChecksum(destFileName))
                         {
                             result = true;
                         }
