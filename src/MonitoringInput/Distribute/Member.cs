@@ -1247,10 +1247,12 @@ public class Member : BasePropertyChanged, IDisposable
                                    on s.Key equals n.Key
                                    select new { s, n }).ToList();
             // удаленные элементы - нам нужно только свойство RetroDate
+            // An active child is retired when newItem holds a retired member of its code and no
+            // active one of its Key (that one is merged below); a retired child keeps its date.
             var lstRemoveMembers = (from s in res.Children
                                    join n in newItem.Children
                                    on s.Code.ToLower() equals n.Code.ToLower()
-                                   where !res.IsRemoved && n.IsRemoved
+                                   where !s.IsRemoved && n.IsRemoved && !lstMergeMembers.Any(a => a.s == s)
                                    select new { s, n }).ToList();
 
             // Active children of newItem with no active child of res of the same Key are added as
