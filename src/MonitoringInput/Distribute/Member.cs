@@ -1996,12 +1996,13 @@ public class Member : BasePropertyChanged, IDisposable
                 try
                 {
                     // Both handlers restore the backup taken at the start, log the error and show
-                    // it. They rethrow only when isThrow is set.
+                    // it. They rethrow only when isThrow is set; the rethrown error passes the inner
+                    // catch, which is for a failed restore.
                     BackupRestoreHelper.Instance.MakeRestore(backupFileName, false);
                     MessageBox.Show(String.Format("В процессе изменения данных произошла ошибка:\r\n\"{0}\r\n\r\nИзменения данных были отменены.", ex.Message), "MonitoringInput", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     if (isThrow) throw ex;
                 }
-                catch (Exception restoreEx)
+                catch (Exception restoreEx) when (restoreEx != ex)
                 {
                     Logger.Instance.Save(restoreEx);
                     MessageBox.Show(String.Format("В процессе восстановления данных с резервной копии произошла ошибка:\r\n\"{0}\"", restoreEx.Message), "MonitoringInput", MessageBoxButton.OK, MessageBoxImage.Error);
@@ -2017,7 +2018,7 @@ public class Member : BasePropertyChanged, IDisposable
                     MessageBox.Show(String.Format("В процессе изменения данных произошла ошибка:\r\n\"{0}\r\nStackTrace:{1}\"\r\n\r\nИзменения данных были отменены.", ex.Message, ex.StackTrace), "MonitoringInput", MessageBoxButton.OK, MessageBoxImage.Error);
                     if (isThrow) throw ex;
                 }
-                catch (Exception restoreEx)
+                catch (Exception restoreEx) when (restoreEx != ex)
                 {
                     Logger.Instance.Save(restoreEx);
                     MessageBox.Show(String.Format("В процессе восстановления данных с резервной копии произошла ошибка:\r\n\"{0}\"", restoreEx.Message), "MonitoringInput", MessageBoxButton.OK, MessageBoxImage.Error);
