@@ -64,6 +64,7 @@ namespace MonitoringInput.Dialogs
             };
             p.StartInfo = startInfo;
             p.Start();
+            p.Dispose();
         }
         #region Дополнительные поля
         /// <summary>
