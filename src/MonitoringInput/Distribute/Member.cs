@@ -1,4 +1,4 @@
-namespace MonitoringInput.Distribute {using Converter.Data;
+using Converter.Data;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -18,6 +18,8 @@ using MonitoringInput.ExternalData;
 using System.Windows.Threading;
 using MonitoringInput.Exceptions;
 
+namespace MonitoringInput.Distribute
+{
 /// <summary>
 /// Node of the organization tree. The static members load, save, compare, merge and change whole
 /// trees. Dispose walks the subtree.
@@ -961,7 +963,7 @@ public class Member : BasePropertyChanged, IDisposable
                         if (!IsMemberDifferentRecursive(treeRootCurr, treeRootNew))
                             return false;
                         
-                        // перед перезаписью дерева вышеcтоящего уровня сначала делаем резервную копию
+                        // перед перезаписью дерева вышестоящего уровня сначала делаем резервную копию
                         var backupFile = BackupRestoreHelper.Instance.GenerateBackupFileName();
                         try
                         {
@@ -1067,10 +1069,10 @@ public class Member : BasePropertyChanged, IDisposable
             // рабочее дерево
             var workTreeCollection = LoadCollection();
 
-            var WorkItem = Find(workTreeCollection, a => a.Code == CurrentUser.Instance.Code && !a.IsRemoved).FirstOrDefault();
-            if(WorkItem == null) throw new InvalidOperationException(String.Format("В дереве не найден текущий пользователь с шифром {0}", CurrentUser.Instance.Code));
+            var currUserWorkItem = Find(workTreeCollection, a => a.Code == CurrentUser.Instance.Code && !a.IsRemoved).FirstOrDefault();
+            if(currUserWorkItem == null) throw new InvalidOperationException(String.Format("В дереве не найден текущий пользователь с шифром {0}", CurrentUser.Instance.Code));
             // найти совпадающий элемент, отсчитывая вверх от элемента с шифром CurrentUser
-            var item = WorkItem;
+            var item = currUserWorkItem;
             while (item != null)
             {
                 var init = Find(initTreeCollection, a => a.Code == item.Code && !a.IsRemoved);
@@ -1650,10 +1652,9 @@ public class Member : BasePropertyChanged, IDisposable
 
             var rootItem = new XElement("Root");
 
-            var m = member;
             // транзитные узлы заменяются нетранзитными вложенными
             // удаленные элементы исключаем
-            foreach (var item in GetNotTransitChildren(m).Where(a => !a.IsRemoved).ToList())
+            foreach (var item in GetNotTransitChildren(member).Where(a => !a.IsRemoved).ToList())
             {
                 if (item.IsRemoved) continue;  // для загружаемого файла такой элемент не нужен
 
@@ -1715,12 +1716,12 @@ public class Member : BasePropertyChanged, IDisposable
     {
         lock (__locker)
         {
-        var tryParse = LoadCollection();
-        var mTemp = Find(tryParse, a => a.Code == selfCode && !a.IsRemoved).FirstOrDefault();
-        if (mTemp == null)
+        var tree = LoadCollection();
+        var selfMember = Find(tree, a => a.Code == selfCode && !a.IsRemoved).FirstOrDefault();
+        if (selfMember == null)
             throw new InvalidOperationException(String.Format("Для текущего пользователя с шифром \"{0}\" в дереве организаций (файл Tree.xml) не найден соотв. элемент.\r\n\r\nОбратитесь к разработчикам.", selfCode));
 
-        var parent = mTemp;
+        var parent = selfMember;
         // The search starts at the parent, so the member itself is never returned. Null means the
         // member is top-level or every ancestor is transit.
         while (parent.Parent != null)
@@ -1809,8 +1810,8 @@ public class Member : BasePropertyChanged, IDisposable
     {
         lock (__locker)
         {
-        var exec = e as OrganizationDelete;
-        foreach (var org in exec.OrganizationList)
+        var delete = e as OrganizationDelete;
+        foreach (var org in delete.OrganizationList)
         {
             // A top-level member or an unknown code gives a null parent, and that organization is
             // skipped.
@@ -2243,10 +2244,7 @@ public class Member : BasePropertyChanged, IDisposable
     }
     #endregion
 }
-}
 
-namespace MonitoringInput.Distribute {
-using System.Collections.Generic;
 #region MemberComparer
 /// <summary>
 /// Equality over all compared fields plus child count and RetroDate. Comment, folders and IsChecked
