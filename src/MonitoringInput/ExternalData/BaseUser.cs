@@ -287,9 +287,9 @@ namespace MonitoringInput.ExternalData
             Rank = Rank
           };
         foreach (Phone item in Phones)
-          result.Phones.Add(item.Clone() as Phone);
+          result.Phones.Add(item.Clone());
         foreach (Email item in Emails)
-          result.Emails.Add(item.Clone() as Email);
+          result.Emails.Add(item.Clone());
         return result;
       }
     }
@@ -316,10 +316,10 @@ namespace MonitoringInput.ExternalData
         // Phones and Emails stay attached, and no item is shared with data.
         Phones.Clear();
         foreach (Phone item in data.Phones)
-          Phones.Add(item.Clone() as Phone);
+          Phones.Add(item.Clone());
         Emails.Clear();
         foreach (Email item in data.Emails)
-          Emails.Add(item.Clone() as Email);
+          Emails.Add(item.Clone());
       }
     }
     /// <summary>
