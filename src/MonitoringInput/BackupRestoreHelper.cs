@@ -82,7 +82,7 @@ namespace MonitoringInput
     /// <summary>
     /// Вызов процедуры архивирования
     /// </summary>
-    public void MakeBackup(String backupFileName, String uriPart, params String[] sourceFileMames)
+    public void MakeBackup(String backupFileName, String uriPart, params String[] sourceFileNames)
     {
       lock (__locker)
       {
@@ -91,7 +91,7 @@ namespace MonitoringInput
         // zip.
         if (File.Exists(backupFileName))
           throw new InvalidOperationException(String.Format("Файл \"{0}\" уже существует.", backupFileName));
-        foreach (var item in sourceFileMames)
+        foreach (var item in sourceFileNames)
           Zip.Zip.ZipFile(item, backupFileName, uriPart);
       }
     }
@@ -145,10 +145,9 @@ namespace MonitoringInput
         Zip.Zip.ZipFiles(ConfigHelper.IncomingRootFolder, backupFileName, INCOMING);
         Zip.Zip.ZipFiles(ConfigHelper.OutgoingRootFolder, backupFileName, OUTGOING);
         
-        String s = Path.Combine(getAssemblyPath(), MAIN_CONFIG_FILE_NAME);
         // The main config file goes in as well, under "Config". Restore never reads that folder
         // back.
-        Zip.Zip.ZipFile(s, backupFileName, CONFIG_FOLDER);
+        Zip.Zip.ZipFile(Path.Combine(getAssemblyPath(), MAIN_CONFIG_FILE_NAME), backupFileName, CONFIG_FOLDER);
         // Only the stamp and the save depend on the flag, so a backup made with isSaveConfig false
         // does not move the schedule forward.
         if (isSaveConfig)
@@ -239,11 +238,11 @@ namespace MonitoringInput
 
     #region Privates
 
-    private Boolean copyFiles(String sorceFolder, String sourceSubFolder, String targetFolder, Boolean askForOverwriteExists = true)
+    private Boolean copyFiles(String sourceFolder, String sourceSubFolder, String targetFolder, Boolean askForOverwriteExists = true)
     {
       lock (__locker)
       {
-        String sourceFolderName = Path.Combine(sorceFolder, sourceSubFolder);
+        String sourceFolderName = Path.Combine(sourceFolder, sourceSubFolder);
         // A section missing from the archive counts as success.
         if (!Directory.Exists(sourceFolderName))
           return true;
@@ -253,10 +252,10 @@ namespace MonitoringInput
           // This is the path relative to the section root, used to rebuild the same subfolder
           // layout under the target, where a missing subfolder is created.
           String subFolder = Path.GetDirectoryName(sourceFileName).Substring(sourceFolderName.Length).Trim(new Char[] { '\\' });
-          String targetFolderFullNmae = Path.Combine(targetFolder, subFolder);
-          Directory.CreateDirectory(targetFolderFullNmae);
+          String targetFolderFullName = Path.Combine(targetFolder, subFolder);
+          Directory.CreateDirectory(targetFolderFullName);
 
-          String tgtFileName = Path.Combine(targetFolderFullNmae, Path.GetFileName(sourceFileName));
+          String tgtFileName = Path.Combine(targetFolderFullName, Path.GetFileName(sourceFileName));
           if (File.Exists(tgtFileName))
           {
             if (askForOverwriteExists)
@@ -305,12 +304,12 @@ namespace MonitoringInput
           }
           if (Schedule.ScheduleItem.RunAt == ScheduleEnum.Interval)
           {
-            DateTime lbe = new DateTime(LastBackupExecuted.Value.Year, LastBackupExecuted.Value.Month, LastBackupExecuted.Value.Day, LastBackupExecuted.Value.Hour, LastBackupExecuted.Value.Minute, LastBackupExecuted.Value.Second);
-            DateTime dn = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
+            DateTime lastBackup = new DateTime(LastBackupExecuted.Value.Year, LastBackupExecuted.Value.Month, LastBackupExecuted.Value.Day, LastBackupExecuted.Value.Hour, LastBackupExecuted.Value.Minute, LastBackupExecuted.Value.Second);
+            DateTime now = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second);
             // Day is the interval in days. For example, a last run at 10:00 on the 1st with Day =
             // 2 makes a backup due only after 10:00 on the 3rd.
-            DateTime nextExecution = lbe.AddDays(Schedule.ScheduleItem.Day);
-            return dn > nextExecution;
+            DateTime nextExecution = lastBackup.AddDays(Schedule.ScheduleItem.Day);
+            return now > nextExecution;
           }
           return false;
         }
