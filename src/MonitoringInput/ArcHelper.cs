@@ -25,7 +25,7 @@ namespace MonitoringInput
       // because Monitor locks are re-entrant.
       lock (__locker)
       {
-        String newFileName = getNewBackupFileName(fileName);
+        String newFileName = getNewArcFileName(fileName);
         File.Move(fileName, newFileName);
         return newFileName;
       }
@@ -52,7 +52,7 @@ namespace MonitoringInput
     /// </summary>
     /// <param name="fileName">Исходное имя файла</param>
     /// <returns></returns>
-    private static String getNewBackupFileName(String fileName)
+    private static String getNewArcFileName(String fileName)
     {
       lock (__locker)
       {
@@ -72,20 +72,20 @@ namespace MonitoringInput
     }
 
     /// <summary>
-    /// Формирование имени файла  по правилу "BackupFolder/FileName_CNT.Extension"  
+    /// Формирование имени файла  по правилу "ArcFolder/FileName_CNT.Extension"  
     /// например c:/Templates/Temp_000001.xml
     /// </summary>
-    /// <param name="backupFolder">BackupFolder</param>
+    /// <param name="arcFolder">ArcFolder</param>
     /// <param name="fileName">Имя файла</param>
     /// <param name="cnt">CNT</param>
     /// <returns></returns>
-    private static String generateNewFileName(String backupFolder, String fileName, Int32 cnt)
+    private static String generateNewFileName(String arcFolder, String fileName, Int32 cnt)
     {
       lock (__locker)
       {
         // D6 pads to six digits. From 1000000 onward the number simply gets longer, so names no
         // longer sort in numeric order.
-        return String.Format("{0}_{1:D6}{2}", Path.Combine(backupFolder, Path.GetFileNameWithoutExtension(fileName)), cnt, Path.GetExtension(fileName));
+        return String.Format("{0}_{1:D6}{2}", Path.Combine(arcFolder, Path.GetFileNameWithoutExtension(fileName)), cnt, Path.GetExtension(fileName));
       }
     }
   }
