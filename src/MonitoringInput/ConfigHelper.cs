@@ -112,32 +112,32 @@ namespace MonitoringInput
         {
             get
             {
-                string fileName = getValue("PhoneTypes");
-                if (string.IsNullOrEmpty(fileName))
+                string types = getValue("PhoneTypes");
+                if (string.IsNullOrEmpty(types))
                 {
                     // Comma-separated list with two default entries, written back like the
                     // file-name defaults.
-                    fileName = "Рабочий,Личный";
-                    ExternalValues.Add("PhoneTypes", fileName);
-                    addElementToConfigFile(createConfigElement("PhoneTypes", fileName));
-                    return fileName;
+                    types = "Рабочий,Личный";
+                    ExternalValues.Add("PhoneTypes", types);
+                    addElementToConfigFile(createConfigElement("PhoneTypes", types));
+                    return types;
                 }
-                return fileName;
+                return types;
             }
         }
         public static string EmailTypes
         {
             get
             {
-                string fileName = getValue("EmailTypes");
-                if (string.IsNullOrEmpty(fileName))
+                string types = getValue("EmailTypes");
+                if (string.IsNullOrEmpty(types))
                 {
-                    fileName = "Рабочий,Личный";
-                    ExternalValues.Add("EmailTypes", fileName);
-                    addElementToConfigFile(createConfigElement("EmailTypes", fileName));
-                    return fileName;
+                    types = "Рабочий,Личный";
+                    ExternalValues.Add("EmailTypes", types);
+                    addElementToConfigFile(createConfigElement("EmailTypes", types));
+                    return types;
                 }
-                return fileName;
+                return types;
             }
         }
 
