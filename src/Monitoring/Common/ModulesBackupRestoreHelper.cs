@@ -41,14 +41,12 @@ namespace Monitoring.Common
 		/// <returns>Перечень сохраненных резервных копий</returns>
 		public IEnumerable<Version> GetStoredVersions()
 		{
-			var dirs = Directory.GetFiles(ConfigHelper.BackupFolder, "*", SearchOption.TopDirectoryOnly)
-				.Where(a => Path.GetExtension(a) == BACKUP_FILE_EXTENTION && Path.GetFileName(a).StartsWith(FILE_PREFIX))
-				.Select(file => new { file, fileName = Path.GetFileName(file) })
-				.Select(a => new { a, vStr = a.fileName.Replace(BACKUP_FILE_EXTENTION, "").Substring(FILE_PREFIX.Length + 15) })
-				.Select(a => new { a, v = new Version(a.vStr) })
-				.Select(a => a.v);
-
-			return dirs;
+			return from file in Directory.GetFiles(ConfigHelper.BackupFolder, "*", SearchOption.TopDirectoryOnly)
+				where Path.GetExtension(file) == BACKUP_FILE_EXTENTION && Path.GetFileName(file).StartsWith(FILE_PREFIX)
+				let fileName = Path.GetFileName(file)
+				let vStr = fileName.Replace(BACKUP_FILE_EXTENTION, "").Substring(FILE_PREFIX.Length + 15)
+				let v = new Version(vStr)
+				select v;
 		}
 		
 		/// <summary>
@@ -58,14 +56,12 @@ namespace Monitoring.Common
 		public IEnumerable<FileVersion> GetStoredFiles()
 		{
 			// Same name parsing as GetStoredVersions, but the full path is kept for restoring.
-			var dirs = Directory.GetFiles(ConfigHelper.BackupFolder, "*", SearchOption.TopDirectoryOnly)
-				.Where(a => Path.GetExtension(a) == BACKUP_FILE_EXTENTION && Path.GetFileName(a).StartsWith(FILE_PREFIX))
-				.Select(file => new { file, fileName = Path.GetFileName(file) })
-				.Select(a => new { a, vStr = a.fileName.Replace(BACKUP_FILE_EXTENTION, "").Substring(FILE_PREFIX.Length + 15) })
-				.Select(a => new { a, v = new Version(a.vStr) })
-				.Select(a => new FileVersion { Version = a.v, FileName = a.a.a.file });
-
-			return dirs;
+			return from file in Directory.GetFiles(ConfigHelper.BackupFolder, "*", SearchOption.TopDirectoryOnly)
+				where Path.GetExtension(file) == BACKUP_FILE_EXTENTION && Path.GetFileName(file).StartsWith(FILE_PREFIX)
+				let fileName = Path.GetFileName(file)
+				let vStr = fileName.Replace(BACKUP_FILE_EXTENTION, "").Substring(FILE_PREFIX.Length + 15)
+				let v = new Version(vStr)
+				select new FileVersion { Version = v, FileName = file };
 		}
 		
 		/// <summary>
@@ -113,37 +109,36 @@ namespace Monitoring.Common
 			// One version can be stored several times under different stamps; restore proceeds
 			// only when exactly one archive matches.
 			var list = GetStoredFiles().Where(a => a.Version == v).ToList();
-			if (!(list.Count == 1))
+			if (list.Count != 1)
 				throw new InvalidOperationException(string.Format("Для восстановления версии {0} выполняемых модулей программы найдено резервных копий: {1}", v, list.Count));
 			var file = list[0];
 			
-			//resrore
-			string rFile = file.FileName;
-			string _tempFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-			string _tempFolderFiles = Path.Combine(_tempFolder, "Files");
+			//restore
+			string tempFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+			string tempFolderFiles = Path.Combine(tempFolder, "Files");
 			//Create folders
-			if (Directory.Exists(_tempFolder))
-				Directory.Delete(_tempFolder);
-			Directory.CreateDirectory(_tempFolder);
-			Directory.CreateDirectory(_tempFolderFiles);
-			Logger.Instance.Save(string.Format("Создан временный каталог {0} для копирования файлов программы версии {1}", _tempFolder, v));
-			//unpuck restore file to temp folder _tempFolderFiles
-			Zip.Zip.Unzip(rFile, _tempFolderFiles);
-			Logger.Instance.Save(string.Format("Файлы версии {0} распакованы в каталог {1}", v, _tempFolderFiles));
+			if (Directory.Exists(tempFolder))
+				Directory.Delete(tempFolder);
+			Directory.CreateDirectory(tempFolder);
+			Directory.CreateDirectory(tempFolderFiles);
+			Logger.Instance.Save(string.Format("Создан временный каталог {0} для копирования файлов программы версии {1}", tempFolder, v));
+			//unpack restore file to temp folder tempFolderFiles
+			Zip.Zip.Unzip(file.FileName, tempFolderFiles);
+			Logger.Instance.Save(string.Format("Файлы версии {0} распакованы в каталог {1}", v, tempFolderFiles));
 			//prepare restore.xml
 			XElement restore = new XElement("Restore",
-			                                new XAttribute("SourceFileFolder", _tempFolderFiles),
+			                                new XAttribute("SourceFileFolder", tempFolderFiles),
 			                                new XAttribute("DestinationFileFolder" , getAssemblyPath()),
 			                                new XAttribute("StartupObject", "MonitoringInput.exe"),
 			                                new XAttribute("MutexName", ConfigHelper.MonitoringInputApp));
-			string restorePath = Path.Combine(_tempFolder, RESTORE_XML);
+			string restorePath = Path.Combine(tempFolder, RESTORE_XML);
 			Utils.WriteFile(restorePath, restore.ToString());
 
 			//copy restore module
 			string restoreFrom = Path.Combine(getAssemblyPath(), RESTORE_MODULE);
 			// The tool is copied next to restore.xml and started from the temp folder, outside the
 			// program folder it writes into.
-			string restoreTo = Path.Combine(_tempFolder, RESTORE_MODULE);
+			string restoreTo = Path.Combine(tempFolder, RESTORE_MODULE);
 			File.Copy(restoreFrom, restoreTo);
 			Logger.Instance.Save(string.Format("Скопирована программа обновления версии {0}", restoreFrom));
 			var p = new Process();
