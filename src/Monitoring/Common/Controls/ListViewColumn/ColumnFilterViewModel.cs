@@ -34,12 +34,12 @@ namespace Monitoring.Common.Controls.ListViewColumn
 				if (IsSearchWindowVisible)
 				{
 					_owner.btnCloseSearchWindow.IsCancel = true;
-					_owner.btnClodeWindow.IsCancel = false;
+					_owner.btnCloseWindow.IsCancel = false;
 				}
 				else
 				{
 					_owner.btnCloseSearchWindow.IsCancel = false;
-					_owner.btnClodeWindow.IsCancel = true;
+					_owner.btnCloseWindow.IsCancel = true;
 					// An empty value skips search(), so matches from the last search stay selected
 					// after hiding.
 					SearchValue = "";
@@ -315,10 +315,10 @@ namespace Monitoring.Common.Controls.ListViewColumn
 		{
 			// Checking targets the selected rows, such as search matches; with no selection every
 			// row changes.
-			var soleItems = SortColItemCollection.Where(a => a.IsSelected).ToList();
-			if (soleItems.Count != 0)
+			var selectedItems = SortColItemCollection.Where(a => a.IsSelected).ToList();
+			if (selectedItems.Count != 0)
 			{
-				foreach (var item in soleItems)
+				foreach (var item in selectedItems)
 					item.IsChecked = isChecked;
 			}
 			else
@@ -330,20 +330,20 @@ namespace Monitoring.Common.Controls.ListViewColumn
 		
 		public void ActualColCheckedStatus()
 		{
-			var soleItems = SortColItemCollection.Where(a => a.IsSelected).ToList();
+			var selectedItems = SortColItemCollection.Where(a => a.IsSelected).ToList();
 			// The header box reflects only selected rows: true if all are checked, false if any is
 			// unchecked. With no selection it keeps its old value.
-			if (soleItems.Any(a => a.IsChecked) && !soleItems.Any(a => !a.IsChecked))
+			if (selectedItems.Any(a => a.IsChecked) && !selectedItems.Any(a => !a.IsChecked))
 			{
 				// Writes the field and not the property, so the setter does not push the state
 				// back onto the rows.
 				_isColChecked = true;
 			}
-			else if (soleItems.Any(a => !a.IsChecked) && !soleItems.Any(a => a.IsChecked))
+			else if (selectedItems.Any(a => !a.IsChecked) && !selectedItems.Any(a => a.IsChecked))
 			{
 				_isColChecked = false;
 			}
-			else if (soleItems.Any(a=>!a.IsChecked) && soleItems.Any(a=>a.IsChecked))
+			else if (selectedItems.Any(a=>!a.IsChecked) && selectedItems.Any(a=>a.IsChecked))
 			{
 				_isColChecked = false;
 			}

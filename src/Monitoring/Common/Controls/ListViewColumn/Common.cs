@@ -263,8 +263,7 @@ namespace Monitoring.Common.Controls.ListViewColumn
     /// </summary>
     public FilterColItem Clone()
     {
-      FilterColItem filterColItem = new FilterColItem { IsChecked = this.IsChecked, IsSelected = this.IsSelected, Data = this.Data };
-      return filterColItem;
+      return new FilterColItem { IsChecked = this.IsChecked, IsSelected = this.IsSelected, Data = this.Data };
     }
   }
 }
