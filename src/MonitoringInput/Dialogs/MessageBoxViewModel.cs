@@ -39,8 +39,7 @@ namespace MonitoringInput.Dialogs
         {
             // CommandParameter holds a MessageBoxResult, so its name parses back into the same
             // enum value.
-            MessageBoxResult result = (MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), data.ToString());
-            this.DialogResult = result;
+            this.DialogResult = (MessageBoxResult)Enum.Parse(typeof(MessageBoxResult), data.ToString());
 
             // Hides rather than closes. ShowDialog then returns, and the static show method reads
             // DialogResult before closing the window itself.

@@ -15,9 +15,9 @@ namespace Monitoring.Common.Dialogs
 		/// </summary>
 		public string Value = "";
 		
-		public AddComment(string _value)
+		public AddComment(string value)
 		{
-			Value = _value;
+			Value = value;
 			
 			InitializeComponent();
 			TB.Text = Value;
