@@ -20,7 +20,7 @@ namespace MonitoringInput.Classes
 
         private int _day;
         /// <summary>
-        /// Дней (Используется в случае RunAt = Through)
+        /// Дней (Используется в случае RunAt = Interval)
         /// </summary>
         public int Day { get { return _day; } set { _day = value; RaisePropertyChanged("Day"); } }
         #endregion

@@ -83,7 +83,7 @@ namespace MonitoringInput.Dictionary
         /// </summary>
         /// <param name="id">Ид выгрузки</param>
         /// <param name="code">Код НОР</param>
-        /// <param name="orgMembers">Қоллекция OrgMembers</param>
+        /// <param name="orgMembers">Коллекция OrgMembers</param>
         public void Merge(Guid id, string code, IEnumerable<OrgMember> orgMembers)
         {
             // Taken under the lock of Save, so a save never enumerates the list while it changes.

@@ -50,7 +50,7 @@ namespace MonitoringInput.Dictionary
         /// </summary>
         /// <param name="id">Ид выгрузки</param>
         /// <param name="code">Код НОР</param>
-        /// <param name="orgMember">Қоллекция OrgMembers</param>
+        /// <param name="orgMember">Коллекция OrgMembers</param>
         public OrgMembersStorageItem(Guid id, string code, IEnumerable<OrgMember> orgMember)
         {
             this.Id = id;
